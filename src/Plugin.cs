@@ -51,7 +51,7 @@ namespace AILIMIT
 
             // Applies every [HarmonyPatch] class in this assembly.
             Harmony.PatchAll();
-            Harmony.CreateAndPatchAll(typeof(UnityTextTranslatorPatch));
+            Harmony.CreateClassProcessor(typeof(UnityTextTranslatorPatch)).Patch();
 
 
         }
