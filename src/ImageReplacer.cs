@@ -216,6 +216,9 @@ namespace AILIMIT
                     ImageConversion.LoadImage(tex, fileData);
                     tex.Apply();
                     replacementTex = tex;
+                    // The file is chosen by the component's name, so the replacement, assigned
+                    // in its turn, must not be replaced again.
+                    replacementCacheTextures[tex.GetInstanceID()] = null;
                 }
             }
             catch { }
