@@ -280,8 +280,8 @@ namespace AILIMIT
 
                 // Splits only at the first dash, so in "a-b-c" the right side is "b-c". Each half
                 // is translated on its own, and the dash is always rewritten as " - " with spaces
-                // around it.
-                if (value.Contains("-"))
+                // around it. A leading dash marks an item, handled below.
+                if (value.IndexOf('-') > 0)
                 {
                     var parts = value.Split(new[] { '-' }, 2);
                     if (parts.Length == 2)
@@ -370,8 +370,8 @@ namespace AILIMIT
 
             /// <summary>
             /// Lines are Key=Value, split at the first '=' only, so a key can never contain '='.
-            /// Blank lines and lines starting with '#' are skipped. Literal \n becomes a newline on
-            /// both sides.
+            /// Blank lines and lines starting with '#' are skipped. Literal \n becomes a newline and
+            /// literal \t a tab on both sides.
             /// </summary>
             private static Dictionary<string, string> LoadTranslations(string path)
             {
@@ -386,8 +386,8 @@ namespace AILIMIT
                     var parts = line.Split(new[] { '=' }, 2);
                     if (parts.Length == 2)
                     {
-                        string key = parts[0].Trim().Replace("\\n", "\n");
-                        string val = parts[1].Trim().Replace("\\n", "\n");
+                        string key = parts[0].Trim().Replace("\\n", "\n").Replace("\\t", "\t");
+                        string val = parts[1].Trim().Replace("\\n", "\n").Replace("\\t", "\t");
 
                         // Identity entries (value still equal to key, as the dumper writes them)
                         // are dropped, so untranslated lines never count as translations. On

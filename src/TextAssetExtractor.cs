@@ -76,8 +76,7 @@ namespace AILIMIT
                 foreach (var str in extractedStrings)
                 {
                     // Carriage returns are dropped and newlines and tabs are escaped, so each
-                    // entry fits on one line. Tabs are written as \t, but the loader only converts
-                    // \n back.
+                    // entry fits on one line. The loader turns \n and \t back.
                     string escaped = str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t");
                     // Key and value start out equal, and the loader ignores such entries until
                     // they are edited.
