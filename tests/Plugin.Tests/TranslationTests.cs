@@ -20,7 +20,7 @@ namespace Plugin.Tests
                 "Level=المستوى",
                 "Sword=سيف",
                 "Story=هذه قصة طويلة عن سيف قديم وجده الفارس في الجبل البعيد بعد رحلة شاقة",
-                "Two lines=السطر الأول\\nالسطر الثاني",
+                "Two\\nlines=السطر الأول\\nالسطر الثاني",
                 "Bold=<b>غامق</b>",
                 "Score=النقاط HP 100",
                 "Same=Same",
@@ -37,7 +37,7 @@ namespace Plugin.Tests
                 "UI/Empty\t",
                 "ViewManager/LoadingView(Clone)/Description\tStory",
                 "UI/Story\tStory",
-                "UI/Two\tTwo lines",
+                "UI/Two\tTwo\\nlines",
                 "UI/Bold\tBold",
                 "UI/Score\tScore",
                 "UI/Same\tSame",
@@ -64,7 +64,8 @@ namespace Plugin.Tests
         public void WholeTextIsShapedReversedAndWrappedToTheWidth()
         {
             Assert.Equal("ﺔﺒﻌﻠﻟﺍ ﺃﺪﺑﺍ", texts["UI/Start"].Text);
-            // Each $n segment is reversed alone and the segments' order flips.
+            // \n in the file and in the game's text is a newline; each line is reversed alone and
+            // the lines' order flips.
             Assert.Equal("ﻲﻧﺎﺜﻟﺍ ﺮﻄﺴﻟﺍ\\nﻝﻭﻷﺍ ﺮﻄﺴﻟﺍ", texts["UI/Two"].Text);
             // 40 characters of 7 pixels fit in 95% of 300; the first line holds the sentence's start.
             Assert.Equal("ﻲﻓ ﺱﺭﺎﻔﻟﺍ ﻩﺪﺟﻭ ﻢﻳﺪﻗ ﻒﻴﺳ ﻦﻋ ﺔﻠﻳﻮﻃ ﺔﺼﻗ ﻩﺬﻫ\\nﺔﻗﺎﺷ ﺔﻠﺣﺭ ﺪﻌﺑ ﺪﻴﻌﺒﻟﺍ ﻞﺒﺠﻟﺍ", texts["UI/Story"].Text);
