@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using BigGustave;
 
 namespace Plugin.Tests
@@ -18,18 +19,13 @@ namespace Plugin.Tests
         public string Path { get; } = Directory.CreateTempSubdirectory("game").FullName;
         public string ModFolder => System.IO.Path.Combine(Path, "BepInEx", "plugins", "TortaTo");
 
-        public string File(string relativePath) => System.IO.Path.Combine(Path, relativePath);
-
-        public void Write(string relativePath, string text)
-        {
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(File(relativePath)));
-            System.IO.File.WriteAllText(File(relativePath), text);
-        }
+        public void Write(string relativePath, string text) => Write(relativePath, Encoding.UTF8.GetBytes(text));
 
         public void Write(string relativePath, byte[] data)
         {
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(File(relativePath)));
-            System.IO.File.WriteAllBytes(File(relativePath), data);
+            string file = System.IO.Path.Combine(Path, relativePath);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, data);
         }
 
         /// <summary>Starts the game with the plugin, as the README's start command does, and returns what it printed.</summary>
@@ -61,13 +57,13 @@ namespace Plugin.Tests
         public void Dispose() => Directory.Delete(Path, true);
 
         private static string FindRoot(string folder) =>
-            System.IO.File.Exists(System.IO.Path.Combine(folder, "src", "Plugin.csproj")) ? folder : FindRoot(System.IO.Path.GetDirectoryName(folder));
+            File.Exists(System.IO.Path.Combine(folder, "src", "Plugin.csproj")) ? folder : FindRoot(System.IO.Path.GetDirectoryName(folder));
 
         private static void CopyFolder(string source, string dest)
         {
             Directory.CreateDirectory(dest);
             foreach (string file in Directory.GetFiles(source))
-                System.IO.File.Copy(file, System.IO.Path.Combine(dest, System.IO.Path.GetFileName(file)));
+                File.Copy(file, System.IO.Path.Combine(dest, System.IO.Path.GetFileName(file)));
             foreach (string folder in Directory.GetDirectories(source))
                 CopyFolder(folder, System.IO.Path.Combine(dest, System.IO.Path.GetFileName(folder)));
         }
