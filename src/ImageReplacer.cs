@@ -40,8 +40,8 @@ namespace AILIMIT
                 if (EnableReplacement)
                 {
                     var replacedSprite = LoadReplacementSprite(__instance.sprite);
-                    // Assigning re-runs this postfix for the replacement sprite, which gets its
-                    // own cache lookup by instance ID.
+                    // Assigning re-runs this postfix for the replacement sprite, which is cached
+                    // as having no replacement.
                     if (replacedSprite != null) __instance.sprite = replacedSprite;
                 }
 
@@ -187,6 +187,9 @@ namespace AILIMIT
                     // Uses the whole loaded image, a centred pivot and Sprite.Create's default
                     // pixels per unit rather than the original's.
                     replacementSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                    // The new sprite has no name, so it would find Unnamed.png; it must not be
+                    // replaced again.
+                    replacementCacheSprites[replacementSprite.GetInstanceID()] = null;
                 }
             }
             catch { }

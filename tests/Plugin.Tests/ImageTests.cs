@@ -15,6 +15,8 @@ namespace Plugin.Tests
             game.Write("Sprites/a.png", GameFolder.Png(4, 4, x => GameFolder.Red));
             game.Write("Sprites/b.png", GameFolder.Png(3, 5, x => GameFolder.Green));
             game.Write("BepInEx/plugins/TortaTo/Images/Replacement/a.png", GameFolder.Png(8, 2, x => GameFolder.Blue));
+            // A replacement sprite has no name, and is not replaced in its turn by Unnamed.png.
+            game.Write("BepInEx/plugins/TortaTo/Images/Replacement/Unnamed.png", GameFolder.Png(1, 1, x => GameFolder.Red));
 
             string output = game.Run();
 
