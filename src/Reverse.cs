@@ -36,9 +36,8 @@ namespace AILIMIT
                 });
 
             // إذا لا يوجد وسوم → نعكس النص كله
-            if (result == input)
+            if (!tagRegex.IsMatch(input))
             {
-                // Also reached when the matched text reads the same reversed, as in "<b>a</b>".
                 result = ReverseText(input.Trim());
             }
 

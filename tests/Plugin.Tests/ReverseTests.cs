@@ -11,6 +11,7 @@ namespace Plugin.Tests
 
         [Theory]
         [InlineData("<b>abc</b>", "<b>cba</b>")]
+        [InlineData("<b>a</b>", "<b>a</b>")]
         [InlineData("ab$ncd", "ba$ndc")]
         [InlineData(" abc ", "cba")]
         public void ReversesTextBetweenTagsEachLineOrTheWhole(string input, string reversed)
