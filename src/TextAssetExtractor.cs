@@ -106,8 +106,7 @@ namespace AILIMIT
                     // its key, including lines without '='.
                     if (parts.Length >= 1)
                     {
-                        // Unescapes \n and \t so the keys compare equal to the raw game strings
-                        // after their \r is removed.
+                        // Unescapes \n and \t so the keys compare equal to the game strings.
                         string key = parts[0].Trim().Replace("\\n", "\n").Replace("\\t", "\t");
                         existingStrings.Add(key);
                     }
@@ -122,7 +121,10 @@ namespace AILIMIT
                 var newStrings = new List<string>();
                 foreach (var str in gameStrings)
                 {
-                    if (!existingStrings.Contains(str.Replace("\r", "")))
+                    // Looked up as the file holds its key: escaped, cut at the first '=' and
+                    // trimmed, then unescaped as above.
+                    string key = str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t").Split('=')[0].Trim();
+                    if (!existingStrings.Contains(key.Replace("\\n", "\n").Replace("\\t", "\t")))
                     {
                         newStrings.Add(str);
                     }

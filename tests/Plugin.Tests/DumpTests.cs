@@ -24,12 +24,14 @@ namespace Plugin.Tests
                 .Concat(Record(5, "Line one\r\nLine two\twith tab"))
                 .Concat(Record(7, "Other type"))
                 .Concat(Record(5, "\u0001\u0002\u0003x"))
+                .Concat(Record(5, " Padded "))
+                .Concat(Record(5, "HP=100"))
                 .ToArray();
             byte[] pastTheEnd = Record(5, "Cut short", 50);
             game.Write("config.bytes", first.Concat(pastTheEnd).ToArray());
             string file = Path.Combine(game.ModFolder, "Translation", "Config_Translation.txt");
 
-            Assert.Contains("Created new translation file with 2 English strings", game.Run());
+            Assert.Contains("Created new translation file with 4 English strings", game.Run());
             Assert.Equal(new[]
             {
                 "# Translation File - Extracted Strings",
@@ -41,13 +43,18 @@ namespace Plugin.Tests
                 "",
                 "Line one\\nLine two\\twith tab=Line one\\nLine two\\twith tab",
                 "",
-                "# Total English strings extracted: 2",
+                " Padded = Padded ",
+                "",
+                "HP=100=HP=100",
+                "",
+                "# Total English strings extracted: 4",
             }, File.ReadAllLines(file));
 
             game.Write("config.bytes", first.Concat(Record(5, "Continue")).Concat(pastTheEnd).ToArray());
             Assert.Contains("Added 1 new strings", game.Run());
-            Assert.Equal(new[] { "Line one\\nLine two\\twith tab=Line one\\nLine two\\twith tab", "", "Continue=Continue", "", "# Total English strings: 3" },
-                File.ReadAllLines(file).Skip(7));
+            // Padded and HP=100 are found under the keys the file holds for them.
+            Assert.Equal(new[] { "HP=100=HP=100", "", "Continue=Continue", "", "# Total English strings: 5" },
+                File.ReadAllLines(file).Skip(11));
         }
     }
 }
