@@ -389,10 +389,11 @@ namespace AILIMIT
                         string key = parts[0].Trim().Replace("\\n", "\n").Replace("\\t", "\t");
                         string val = parts[1].Trim().Replace("\\n", "\n").Replace("\\t", "\t");
 
-                        // Identity entries (value still equal to key, as the dumper writes them)
-                        // are dropped, so untranslated lines never count as translations. On
-                        // duplicate keys, the first entry wins.
-                        if (!string.IsNullOrEmpty(key) && key != val)
+                        // Identity entries (value still equal to key, as the dumper writes them,
+                        // "a=b=a=b" for a text holding '=') are dropped, so untranslated lines
+                        // never count as translations. On duplicate keys, the first entry wins.
+                        string half = line.Substring(0, line.Length / 2);
+                        if (!string.IsNullOrEmpty(key) && key != val && line != $"{half}={half}")
                         {
                             if (!dict.ContainsKey(key))
                                 dict.Add(key, val);

@@ -26,7 +26,8 @@ namespace Plugin.Tests
                 "Same=Same",
                 "Twice=أول",
                 "Twice=ثاني",
-                "Tab\\there=مع تاب"));
+                "Tab\\there=مع تاب",
+                "HP=100=HP=100"));
             game.Write("texts.txt", string.Join("\n",
                 "UI/Start\tStart Game",
                 "UI/Pair\tHello - World",
@@ -43,7 +44,8 @@ namespace Plugin.Tests
                 "UI/Same\tSame",
                 "UI/Twice\tTwice",
                 "UI/Tab\tTab\there",
-                "UI/Note\t# Note"));
+                "UI/Note\t# Note",
+                "UI/HP\tHP"));
             foreach (string line in game.Run().Split('\n').Where(l => l.StartsWith("UI/") || l.StartsWith("ViewManager/")))
             {
                 string[] fields = line.Split('\t');
@@ -105,6 +107,8 @@ namespace Plugin.Tests
             // A commented line is no entry, and an entry whose value is its key is dropped.
             Assert.Equal("# Note", texts["UI/Note"].Text);
             Assert.Equal("Same", texts["UI/Same"].Text);
+            // So is the line the dumper writes for a text holding '=', which is no entry for "HP".
+            Assert.Equal("HP", texts["UI/HP"].Text);
             // The first of two equal keys wins.
             Assert.Equal("ﻝﻭﺃ", texts["UI/Twice"].Text);
             // \t in a key stands for the game's tab.
