@@ -106,8 +106,8 @@ namespace AILIMIT
                     // its key, including lines without '='.
                     if (parts.Length >= 1)
                     {
-                        // Unescapes \n and \t so the keys compare equal to the game strings.
-                        string key = parts[0].Trim().Replace("\\n", "\n").Replace("\\t", "\t");
+                        // Keys stay escaped, as the file holds them.
+                        string key = parts[0].Trim();
                         existingStrings.Add(key);
                     }
                 }
@@ -122,9 +122,8 @@ namespace AILIMIT
                 foreach (var str in gameStrings)
                 {
                     // Looked up as the file holds its key: escaped, cut at the first '=' and
-                    // trimmed, then unescaped as above.
-                    string key = str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t").Split('=')[0].Trim();
-                    if (!existingStrings.Contains(key.Replace("\\n", "\n").Replace("\\t", "\t")))
+                    // trimmed.
+                    if (!existingStrings.Contains(str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t").Split('=')[0].Trim()))
                     {
                         newStrings.Add(str);
                     }
