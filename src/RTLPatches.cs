@@ -77,7 +77,7 @@ namespace AILIMIT
                 /// matched as substrings anywhere in the full hierarchy path, so a short entry such
                 /// as FrameDescription/Text also matches deeper objects.
                 /// </summary>
-                private static readonly List<string[]> Raligment = new List<string[]>() {
+                private static readonly List<string[]> rightAlignedPaths = new List<string[]>() {
                     new[] { "ViewManager", "LoadingView(Clone)", "Description" }, // the loading dialogs
                     new[] { "FrameDescription", "Text" }, // descriptions in the Recruit dialog
                     new[] { "frameDescription", "Text" },// description of mod when its selected
@@ -127,7 +127,7 @@ namespace AILIMIT
                         if (allMatch) return;
                     }
 
-                    foreach (var parts in Raligment)
+                    foreach (var parts in rightAlignedPaths)
                     {
                         bool allMatch = true;
 
