@@ -32,8 +32,8 @@ namespace AILIMIT
                 if (_isLoaded) return;
 
                 var pluginFolder = Path.Combine(BepInEx.Paths.PluginPath, Plugin.ModFolder);
-                var translator = Path.Combine(pluginFolder, "Translation", TranslationFileName);
-                if (!File.Exists(translator))
+                var translationPath = Path.Combine(pluginFolder, "Translation", TranslationFileName);
+                if (!File.Exists(translationPath))
                 {
                     Plugin.Log.LogInfo($"[UI Text Translator] Translation file not found. Unity Text patches will be inactive.");
 
@@ -44,8 +44,8 @@ namespace AILIMIT
 
                 try
                 {
-                    Plugin.Log.LogInfo($"[UI Text Translator] Loading translations from: {translator}");
-                    _translations = LoadTranslations(translator);
+                    Plugin.Log.LogInfo($"[UI Text Translator] Loading translations from: {translationPath}");
+                    _translations = LoadTranslations(translationPath);
                     Plugin.Log.LogInfo($"[UI Text Translator] Loaded {_translations.Count} translations. Unity Text patches active.");
                     _isLoaded = true;
                 }
@@ -110,7 +110,7 @@ namespace AILIMIT
 
                     // Alignment is touched only when a translation was applied, so untranslated
                     // text keeps its layout.
-                    if (!SetText_Patch(__instance, ref value)) return;
+                    if (!TryTranslate(__instance, ref value)) return;
                     foreach (var parts in excludedPaths)
                     {
                         bool allMatch = true;
@@ -169,7 +169,7 @@ namespace AILIMIT
             /// in order: a whole-string match, a "left - right" pair, a "key   value" pair split on
             /// three spaces, and a leading-dash item.
             /// </summary>
-            private static bool SetText_Patch(UnityEngine.UI.Text __instance, ref string value)
+            private static bool TryTranslate(UnityEngine.UI.Text __instance, ref string value)
             {
                 
                 EnsureTranslationsLoaded();

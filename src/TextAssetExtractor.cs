@@ -32,24 +32,24 @@ namespace AILIMIT
                 if (_hasDumped) return;
 
                 var pluginFolder = Path.Combine(BepInEx.Paths.PluginPath, Plugin.ModFolder);
-                var translator = Path.Combine(pluginFolder, "Translation", TranslationFileName);
+                var translationPath = Path.Combine(pluginFolder, "Translation", TranslationFileName);
                 try
                 {
                     // Copies the IL2CPP array into a managed byte array before scanning it.
                     byte[] dataStructarray = (byte[])__result;
 
                     // Check if file exists
-                    if (!File.Exists(translator))
+                    if (!File.Exists(translationPath))
                     {
                         // First time - create and dump
                         Plugin.Log.LogInfo($"[Dumper] Translation file not found. Creating new file and extracting strings from {TargetAssetName}...");
-                        DumpStringsToFile(dataStructarray, translator);
+                        DumpStringsToFile(dataStructarray, translationPath);
                     }
                     else
                     {
                         // File exists - check for new strings
                         Plugin.Log.LogInfo($"[Dumper] Translation file exists. Checking for new strings...");
-                        UpdateTranslationFile(dataStructarray, translator);
+                        UpdateTranslationFile(dataStructarray, translationPath);
                     }
 
                     _hasDumped = true;
