@@ -195,11 +195,8 @@ namespace AILIMIT
 
                     if (colorTagStart > 0 && colorTagEnd > colorTagStart)
                     {
-                        string prefix = value.Substring(0, colorTagStart + 1); // <color=#...>
-                        string suffix = "</color>";
-
-                        colorTagPrefix = prefix;
-                        colorTagSuffix = suffix;
+                        colorTagPrefix = value.Substring(0, colorTagStart + 1); // <color=#...>
+                        colorTagSuffix = "</color>";
 
                         // just the text inside the tags
                         value = value.Substring(colorTagStart + 1, colorTagEnd - (colorTagStart + 1));
@@ -361,7 +358,6 @@ namespace AILIMIT
                     }
 
                 }
-                var obfName = GetGameObjectPath(__instance.gameObject);
 
 
 

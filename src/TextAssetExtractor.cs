@@ -36,20 +36,20 @@ namespace AILIMIT
                 try
                 {
                     // Copies the IL2CPP array into a managed byte array before scanning it.
-                    byte[] dataStructarray = (byte[])__result;
+                    byte[] data = __result;
 
                     // Check if file exists
                     if (!File.Exists(translationPath))
                     {
                         // First time - create and dump
                         Plugin.Log.LogInfo($"[Dumper] Translation file not found. Creating new file and extracting strings from {TargetAssetName}...");
-                        DumpStringsToFile(dataStructarray, translationPath);
+                        DumpStringsToFile(data, translationPath);
                     }
                     else
                     {
                         // File exists - check for new strings
                         Plugin.Log.LogInfo($"[Dumper] Translation file exists. Checking for new strings...");
-                        UpdateTranslationFile(dataStructarray, translationPath);
+                        UpdateTranslationFile(data, translationPath);
                     }
 
                     _hasDumped = true;
