@@ -179,7 +179,7 @@ namespace AILIMIT
                         ushort typeID = BitConverter.ToUInt16(data, i);
                         int strLen = BitConverter.ToInt32(data, i + 4);
 
-                        // RULE 2: Reasonable string length
+                        // Reasonable string length
                         if (strLen > 0 && strLen < 100000 && i + 8 + strLen <= data.Length)
                         {
                             try
@@ -187,7 +187,7 @@ namespace AILIMIT
                                 // Extract the string
                                 string extracted = System.Text.Encoding.UTF8.GetString(data, i + 8, strLen);
 
-                                // RULE 3: Type ID 0x05 = String, also check readability
+                                // Type ID 0x05 = String, also check readability
                                 if (typeID == 0x05 && IsReadable(extracted))
                                 {
                                     detectedStrings.Add(extracted);
