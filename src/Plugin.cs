@@ -1,3 +1,4 @@
+using AILIMIT.Properties;
 using BepInEx;
 using BepInEx.Logging;
 using BepInEx.Unity.IL2CPP;
@@ -8,7 +9,7 @@ using static AILIMIT.RTLPatches;
 
 namespace AILIMIT
 {
-    [BepInPlugin("com.alvevan.ailimit", "Alvevan AILIMIT", "1.1.0")]
+    [BepInPlugin(AssemblyInfo.PLUGIN_GUID, AssemblyInfo.PLUGIN_NAME, AssemblyInfo.PLUGIN_VERSION)]
     public class Plugin : BasePlugin
     {
         private static readonly Harmony Harmony = new Harmony("ALVEVAN");
