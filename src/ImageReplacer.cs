@@ -143,10 +143,10 @@ namespace AILIMIT
 
             try
             {
-                Texture2D tex2 = CreateReadableTexture(texture, new Rect(0, 0, texture.width, texture.height));
-                if (tex2 == null) return;
+                Texture2D readableTexture = CreateReadableTexture(texture, new Rect(0, 0, texture.width, texture.height));
+                if (readableTexture == null) return;
 
-                byte[] pngData = ImageConversion.EncodeToPNG(tex2);
+                byte[] pngData = ImageConversion.EncodeToPNG(readableTexture);
                 string hash = ComputeHash(pngData);
 
                 if (!savedFinalHashes.Contains(hash))
@@ -156,7 +156,7 @@ namespace AILIMIT
                     savedFinalHashes.Add(hash);
                 }
 
-                UnityEngine.Object.Destroy(tex2);
+                UnityEngine.Object.Destroy(readableTexture);
             }
             catch { }
         }

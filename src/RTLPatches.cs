@@ -349,11 +349,11 @@ namespace AILIMIT
                 if (value.StartsWith("-", StringComparison.Ordinal))
                 {
                     string rest = value.Substring(1).Trim();
-                    if (!string.IsNullOrEmpty(rest) && _translations.TryGetValue(rest, out var t2))
+                    if (!string.IsNullOrEmpty(rest) && _translations.TryGetValue(rest, out var t))
                     {
-                        t2 = AssemblyLoader.Process(t2);
-                        t2 = Reverse.Process(t2);
-                        value = "-" + t2;
+                        t = AssemblyLoader.Process(t);
+                        t = Reverse.Process(t);
+                        value = "-" + t;
                         return true;
                     }
 
