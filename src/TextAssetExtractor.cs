@@ -77,7 +77,7 @@ namespace AILIMIT
                 {
                     // Carriage returns are dropped and newlines and tabs are escaped, so each
                     // entry fits on one line. The loader turns \n and \t back.
-                    string escaped = str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t");
+                    string escaped = Escape(str);
                     // Key and value start out equal, and the loader ignores such entries until
                     // they are edited.
                     output.Add($"{escaped}={escaped}"); // Default: same text (you edit after =)
@@ -123,7 +123,7 @@ namespace AILIMIT
                 {
                     // Looked up as the file holds its key: escaped, cut at the first '=' and
                     // trimmed.
-                    if (!existingStrings.Contains(str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t").Split('=')[0].Trim()))
+                    if (!existingStrings.Contains(Escape(str).Split('=')[0].Trim()))
                     {
                         newStrings.Add(str);
                     }
@@ -146,7 +146,7 @@ namespace AILIMIT
                     // Add new strings at the end
                     foreach (var str in newStrings)
                     {
-                        string escaped = str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t");
+                        string escaped = Escape(str);
                         existingLines.Add($"{escaped}={escaped}");
                         existingLines.Add(""); // Empty line for separation
                         Plugin.Log.LogInfo($"[Dumper] New: {str.Substring(0, Math.Min(50, str.Length))}...");
@@ -164,6 +164,9 @@ namespace AILIMIT
                     Plugin.Log.LogInfo($"[Dumper] No new strings found. Translation file is up to date.");
                 }
             }
+
+            /// <summary>The form a string takes in the file, one line long.</summary>
+            private static string Escape(string str) => str.Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t");
 
             private static List<string> ExtractEnglishStrings(byte[] data)
             {
